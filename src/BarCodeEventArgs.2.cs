@@ -1,0 +1,4 @@
+namespace WelvaLia
+{
+	public delegate void BarCodeEventHandler(object sender, BarCodeEventArgs e);
+}
