@@ -16,6 +16,9 @@ using ZXing.OneD;
 using ZXing.PDF417;
 using ZXing.PDF417.Internal;
 using ZXing.QrCode.Internal;
+using static WelvaLia.ErrorNumbers;
+using static WelvaLia.ElementTypes;
+using static WelvaLia.Types;
 using QRVersion = ZXing.QrCode.Internal.Version;
 
 namespace WelvaLia
@@ -41,7 +44,6 @@ namespace WelvaLia
 		private List<ElementTypes> m_Elements;
 		private List<Tuple<string, int, int>> m_Texts;
 		private List<bool[,]> m_Matrices;
-		private float m_RowRatio;
 
 		#region プロパティー
 
@@ -53,13 +55,13 @@ namespace WelvaLia
 			get { return m_nUnit; }
 			set
 			{
-				Element = ConvertTo(value, Element, DpiX);
-				Point = ConvertTo(value, Point, DpiX);
-				BarWidth = ConvertTo(value, BarWidth, DpiX);
-				Quiet = ConvertTo(value, Quiet, DpiX);
-				CharGap = ConvertTo(value, CharGap, DpiX);
-				BarHeight = ConvertTo(value, BarHeight, DpiY);
-				FontSize = ConvertTo(value, FontSize, DpiY);
+				Element = m_Conv.ConvertUnits(m_nUnit, value, Element, DpiX);
+				Point = m_Conv.ConvertUnits(m_nUnit, value, Point, DpiX);
+				BarWidth = m_Conv.ConvertUnits(m_nUnit, value, BarWidth, DpiX);
+				Quiet = m_Conv.ConvertUnits(m_nUnit, value, Quiet, DpiX);
+				CharGap = m_Conv.ConvertUnits(m_nUnit, value, CharGap, DpiX);
+				BarHeight = m_Conv.ConvertUnits(m_nUnit, value, BarHeight, DpiY);
+				FontSize = m_Conv.ConvertUnits(m_nUnit, value, FontSize, DpiY);
 				m_nUnit = value;
 			}
 		}
@@ -107,7 +109,6 @@ namespace WelvaLia
 		public EmfType EmfType { get; set; } = EmfType.EmfPlusDual;
 		public int BlackBarRevisionValue { get; set; }
 		public int WhiteBarRevisionValue { get; set; }
-
 		public byte[] ValueB { get; set; } = new byte[0];
 
 		public string Value
@@ -126,25 +127,18 @@ namespace WelvaLia
 		{
 			get
 			{
-				ErrorNumbers e = Bad(Type) ? ErrorNumbers.errType : Bad(m_nUnit) ? ErrorNumbers.errUnit
-					: Zoom <= 0 ? ErrorNumbers.errZoom : Point <= 0 ? ErrorNumbers.errPoint : Bad(Rotate) ? ErrorNumbers.errRotate
-					: DpiX <= 0 ? ErrorNumbers.errDpiX : DpiY <= 0 ? ErrorNumbers.errDpiY
-					: BlackRatio < 1 || BlackRatio > 100 ? ErrorNumbers.errBlackRatio
-					: BarHeight <= 0 ? ErrorNumbers.errBarHeight : BarWidth < 0 ? ErrorNumbers.errBarWidth
-					: Element <= 0 ? ErrorNumbers.errElement : Quiet < 0 ? ErrorNumbers.errQuiet
-					: BarRatio < 2 || BarRatio > 3 ? ErrorNumbers.errBarRatio : CharGap < 0 ? ErrorNumbers.errCharGap
-					: FontSize < 0 ? ErrorNumbers.errFontSize
-					: Type == Types.CodaBar && ("ABCDabcd".IndexOf(StartChar) < 0 || "ABCDabcd".IndexOf(StopChar) < 0) ? ErrorNumbers.errValue
-					: Bad(CheckPattern) ? ErrorNumbers.errCheckPattern : Bad(CodeSet) ? ErrorNumbers.errCodeSet
-					: QRModel != QRModels.QRModel2 ? ErrorNumbers.errQRModel : Bad(QRType) ? ErrorNumbers.errQRType
-					: Bad(QRLevel) ? ErrorNumbers.errQRLevel : Bad(QRMask) ? ErrorNumbers.errQRMask
-					: Bad(QRConnect) ? ErrorNumbers.errQRConnectAct
-					: QRConnect == QRConnects.ManualConn && (QRSymbolNumber < 1 || QRSymbolNumber > 16) ? ErrorNumbers.errQRConnect
-					: Bad(PDFModel) ? ErrorNumbers.errPDFModel : PDFColumn < 0 || PDFColumn > 30 ? ErrorNumbers.errPDFColumn
-					: PDFRow != 0 && (PDFRow < 3 || PDFRow > 90) ? ErrorNumbers.errPDFRow
-					: PDFLevel < 0 || PDFLevel > 8 ? ErrorNumbers.errPDFLevel : PDFRatio <= 0 ? ErrorNumbers.errPDFAspectRatio
-					: ErrorNumbers.errNoError;
-				return e != ErrorNumbers.errNoError ? e : Encode();
+				ErrorNumbers e = Bad(Type) ? errType : Bad(m_nUnit) ? errUnit : Zoom <= 0 ? errZoom : Point <= 0 ? errPoint
+					: Bad(Rotate) ? errRotate : DpiX <= 0 ? errDpiX : DpiY <= 0 ? errDpiY : BlackRatio < 1 || BlackRatio > 100 ? errBlackRatio
+					: BarHeight <= 0 ? errBarHeight : BarWidth < 0 ? errBarWidth : Element <= 0 ? errElement : Quiet < 0 ? errQuiet
+					: BarRatio < 2 || BarRatio > 3 ? errBarRatio : CharGap < 0 ? errCharGap : FontSize < 0 ? errFontSize
+					: Type == CodaBar && ("ABCDabcd".IndexOf(StartChar) < 0 || "ABCDabcd".IndexOf(StopChar) < 0) ? errValue
+					: Bad(CheckPattern) ? errCheckPattern : Bad(CodeSet) ? errCodeSet : QRModel != QRModels.QRModel2 ? errQRModel
+					: Bad(QRType) ? errQRType : Bad(QRLevel) ? errQRLevel : Bad(QRMask) ? errQRMask : Bad(QRConnect) ? errQRConnectAct
+					: QRConnect == QRConnects.ManualConn && (QRSymbolNumber < 1 || QRSymbolNumber > 16) ? errQRConnect
+					: Bad(PDFModel) ? errPDFModel : PDFColumn < 0 || PDFColumn > 30 ? errPDFColumn
+					: PDFRow != 0 && (PDFRow < 3 || PDFRow > 90) ? errPDFRow : PDFLevel < 0 || PDFLevel > 8 ? errPDFLevel
+					: PDFRatio <= 0 ? errPDFAspectRatio : errNoError;
+				return e != errNoError ? e : Encode();
 			}
 		}
 
@@ -155,17 +149,14 @@ namespace WelvaLia
 				ErrorNumbers e = ErrorNumber;
 				switch (e)
 				{
-				case ErrorNumbers.errNoError: return "";
-				case ErrorNumbers.errValue: return "データが不正です。";
-				case ErrorNumbers.errCheckDigit: return "チェックキャラクタを計算できません。";
-				case ErrorNumbers.errQRSourceIsEmpty: case ErrorNumbers.errPDFSourceIsEmpty: return "データがありません。";
-				case ErrorNumbers.errQRSourceIsLarge: case ErrorNumbers.errPDFSourceIsLarge: return "データが大きすぎます。";
-				case ErrorNumbers.errQRSymbolOver: case ErrorNumbers.errPDFSymbolOver: return "データがシンボルに収まりません。";
-				case ErrorNumbers.errQREscSeq: return "エスケープシーケンスが不正です。";
-				case ErrorNumbers.errQRECIAssin: return "ECI指定番号が不正です。";
-				case ErrorNumbers.errQRTooManySymbol: return "連結するシンボルが16を超えます。";
-				case ErrorNumbers.errQRConnect: return "連結するシンボル数が不正です。";
-				case ErrorNumbers.errQRConnectAct: return "連結の方法が不正です。";
+				case errNoError: return "";
+				case errValue: return "データが不正です。";
+				case errCheckDigit: return "チェックキャラクタを計算できません。";
+				case errQRSourceIsEmpty: case errPDFSourceIsEmpty: return "データがありません。";
+				case errQRSourceIsLarge: case errPDFSourceIsLarge: case errQRSymbolOver: case errPDFSymbolOver: return "データがシンボルに収まりません。";
+				case errQREscSeq: return "エスケープシーケンスが不正です。";
+				case errQRECIAssin: return "ECI番号が不正です。";
+				case errQRTooManySymbol: case errQRConnect: return "連結するシンボルの数が不正です。";
 				}
 				return e.ToString().Substring(3) + "の設定が不正です。";
 			}
@@ -190,7 +181,7 @@ namespace WelvaLia
 
 		public SizeF GetBarCodeSize(Units unit, float dpiX, float dpiY)
 		{
-			if (ErrorNumber != ErrorNumbers.errNoError)
+			if (ErrorNumber != errNoError)
 				return SizeF.Empty;
 			bool turn = ((int) Rotate & 1) == 1;
 			SizeF sf = Paint(null, turn ? dpiY : dpiX, turn ? dpiX : dpiY);
@@ -223,11 +214,10 @@ namespace WelvaLia
 			GraphicsState state = g.Save();
 			g.PageUnit = GraphicsUnit.Pixel;
 			if (fillBack)
-				using (Brush b = new SolidBrush(BackColor))
-					g.FillRectangle(b, 0, 0, sf.Width, sf.Height);
+				g.FillRectangle(new SolidBrush(BackColor), 0, 0, sf.Width, sf.Height);
 			g.TranslateTransform(r == 1 || r == 2 ? sf.Width : 0, r >= 2 ? sf.Height : 0);
 			g.RotateTransform(90 * r);
-			Paint(g, (r & 1) == 1 ? dpiY : dpiX, (r & 1) == 1 ? dpiX : dpiY);
+			Paint(g, r % 2 == 1 ? dpiY : dpiX, r % 2 == 1 ? dpiX : dpiY);
 			g.Restore(state);
 		}
 
@@ -246,7 +236,7 @@ namespace WelvaLia
 
 		public Metafile GetMetafile()
 		{
-			return ErrorNumber == ErrorNumbers.errNoError ? Record(null, null) : null;
+			return ErrorNumber == errNoError ? Record(null, null) : null;
 		}
 
 		public bool SaveMetafile(string strFileName)
@@ -261,13 +251,12 @@ namespace WelvaLia
 
 		public bool PrintBarCode(float fx, float fy, string DocumentName)
 		{
-			if (ErrorNumber != ErrorNumbers.errNoError)
+			if (ErrorNumber != errNoError)
 				return false;
 			try
 			{
-				using (PrintDocument doc = new PrintDocument())
+				using (PrintDocument doc = new PrintDocument { DocumentName = DocumentName })
 				{
-					doc.DocumentName = DocumentName;
 					doc.PrintPage += (s, e) =>
 					{
 						e.Graphics.PageUnit = GraphicsUnit.Pixel;
@@ -291,11 +280,6 @@ namespace WelvaLia
 			return !Enum.IsDefined(value.GetType(), value);
 		}
 
-		private float ConvertTo(Units unit, float value, float dpi)
-		{
-			return m_Conv.ConvertUnits(m_nUnit, unit, value, dpi);
-		}
-
 		// 長さ(Unit)を解像度dpiのピクセルにします。srcDpiはPixel単位の長さの解像度です。
 		private float ToPixel(float value, float dpi, float srcDpi)
 		{
@@ -309,7 +293,7 @@ namespace WelvaLia
 
 		private bool Save(string file, Stream stream)
 		{
-			if (ErrorNumber != ErrorNumbers.errNoError)
+			if (ErrorNumber != errNoError)
 				return false;
 			try
 			{
@@ -324,10 +308,8 @@ namespace WelvaLia
 
 		private Metafile Record(string file, Stream stream)
 		{
-			SizeF sf = GetBarCodeSize(Units.Pixel, DpiX, DpiY);
-			RectangleF frame = new RectangleF(PointF.Empty, sf);
-			using (Bitmap bmp = new Bitmap(1, 1))
-			using (Graphics rg = Graphics.FromImage(bmp))
+			RectangleF frame = new RectangleF(PointF.Empty, GetBarCodeSize(Units.Pixel, DpiX, DpiY));
+			using (Graphics rg = Graphics.FromImage(new Bitmap(1, 1)))
 			{
 				IntPtr hdc = rg.GetHdc();
 				Metafile mf = file != null ? new Metafile(file, hdc, frame, MetafileFrameUnit.Pixel, EmfType)
@@ -344,10 +326,10 @@ namespace WelvaLia
 		private SizeF Paint(Graphics g, float dpiH, float dpiV)
 		{
 			float quiet = Zoomed(Quiet, dpiH, DpiX), quietV = Zoomed(Quiet, dpiV, DpiY), width = 0, height = 0;
-			Brush brush = g == null ? null : new SolidBrush(BarColor);
+			Brush brush = new SolidBrush(BarColor);
 			if (m_Elements == null)
 			{
-				float module = Math.Max(1, Zoomed(Point, dpiH, DpiX)), row = Math.Max(1, Zoomed(Point * m_RowRatio, dpiV, DpiY));
+				float module = Math.Max(1, Zoomed(Point, dpiH, DpiX)), row = Math.Max(1, Zoomed(Point * (Type == PDF417 ? PDFRatio : 1), dpiV, DpiY));
 				foreach (bool[,] m in m_Matrices)
 				{
 					width += quiet;
@@ -361,87 +343,73 @@ namespace WelvaLia
 				return new SizeF(width, height);
 			}
 			float narrow = Math.Max(1, Zoomed(Element, dpiH, DpiX)), wide = Math.Max(1, Zoomed(Element * BarRatio, dpiH, DpiX));
-			float gap = Zoomed(CharGap, dpiH, DpiX), barHeight = Zoomed(BarHeight, dpiV, DpiY), lineHeight = 0;
-			float bearer = Bearer ? Math.Max(1, Zoomed(Element * 2, dpiV, DpiX)) : 0, emSize = 0;
-			if (DrawMessage)
-			{
-				emSize = FontSize > 0 ? Zoomed(FontSize, dpiV, DpiY) : m_Conv.ConvertGraphicsUnits(Font.Unit, Units.Pixel, Font.Size * Zoom / 100, dpiV);
-				lineHeight = (float) Math.Ceiling(emSize * m_Conv.ConvertFromFontSize(Font));
-			}
+			float barHeight = Zoomed(BarHeight, dpiV, DpiY), bearer = Bearer ? Math.Max(1, Zoomed(Element * 2, dpiV, DpiX)) : 0;
+			float emSize = FontSize > 0 ? Zoomed(FontSize, dpiV, DpiY) : m_Conv.ConvertGraphicsUnits(Font.Unit, Units.Pixel, Font.Size * Zoom / 100, dpiV);
+			float line = DrawMessage ? (float) Math.Ceiling(emSize * m_Conv.ConvertFromFontSize(Font)) : 0;
 			float[] xs = new float[m_Elements.Count + 1];
 			for (int i = 0; i < m_Elements.Count; i++)
-			{
-				ElementTypes el = m_Elements[i];
-				xs[i + 1] = xs[i] + (el == ElementTypes.Gap ? gap : el >= ElementTypes.WideSpace ? wide : narrow);
-			}
+				xs[i + 1] = xs[i] + (m_Elements[i] == Gap ? Zoomed(CharGap, dpiH, DpiX) : m_Elements[i] >= WideSpace ? wide : narrow);
 			float bars = BarWidth > 0 ? Zoomed(BarWidth, dpiH, DpiX) : xs[xs.Length - 1], scale = bars / Math.Max(1, xs[xs.Length - 1]);
 			for (int i = 0; i < xs.Length; i++)
 				xs[i] = quiet + (float) Math.Round(xs[i] * scale);
 			width = bars + 2 * quiet;
-			height = barHeight + lineHeight + 2 * bearer;
+			SizeF size = new SizeF(width, barHeight + line + 2 * bearer);
 			if (g == null)
-				return new SizeF(width, height);
-			g.FillRectangle(brush, 0, 0, bearer > 0 ? width : 0, bearer);
-			g.FillRectangle(brush, 0, bearer + barHeight, bearer > 0 ? width : 0, bearer);
+				return size;
+			g.FillRectangle(brush, 0, 0, width, bearer);
+			g.FillRectangle(brush, 0, bearer + barHeight, width, bearer);
+			// 同じ高さで続くバーは、一本のバーとして描きます。
 			for (int i = 0, j; i < m_Elements.Count; i = j)
 			{
-				ElementTypes el = m_Elements[i];
-				bool isLong = el == ElementTypes.LongBar && !FlatHeight;
-				for (j = i + 1; j < m_Elements.Count && IsBar(el) && IsBar(m_Elements[j]) && (m_Elements[j] == ElementTypes.LongBar && !FlatHeight) == isLong; j++)
+				int h = BarKind(m_Elements[i]);
+				for (j = i + 1; j < m_Elements.Count && h > 0 && BarKind(m_Elements[j]) == h; j++)
 					;
-				if (!IsBar(el))
-					continue;
 				float w = xs[j] - xs[i], drawn = w * BlackRatio / 100 + BlackBarRevisionValue - WhiteBarRevisionValue;
-				g.FillRectangle(brush, xs[i] + (w - drawn) / 2, bearer, drawn, barHeight + (isLong ? lineHeight / 2 : 0));
+				if (h > 0)
+					g.FillRectangle(brush, xs[i] + (w - drawn) / 2, bearer, drawn, barHeight + (h - 1) * line / 2);
 			}
-			using (GraphicsPath path = new GraphicsPath())
-			using (StringFormat format = new StringFormat(StringFormatFlags.NoWrap) { Alignment = StringAlignment.Center })
+			GraphicsPath path = new GraphicsPath();
+			foreach (Tuple<string, int, int> t in m_Texts)
 			{
-				foreach (Tuple<string, int, int> t in m_Texts)
-				{
-					float left = t.Item2 < 0 ? 0 : t.Item2 >= xs.Length ? width : xs[t.Item2];
-					float right = t.Item3 >= xs.Length ? width : xs[t.Item3];
-					path.AddString(t.Item1, Font.FontFamily, (int) Font.Style, emSize, new RectangleF(left, barHeight + 2 * bearer, right - left, lineHeight), format);
-				}
-				g.SmoothingMode = TextRenderingHint >= TextRenderingHint.AntiAliasGridFit ? SmoothingMode.AntiAlias : SmoothingMode.None;
-				if (DrawMessage)
-					g.FillPath(brush, path);
+				float left = t.Item2 < 0 ? 0 : xs[t.Item2], right = t.Item3 < xs.Length ? xs[t.Item3] : width;
+				path.AddString(t.Item1, Font.FontFamily, (int) Font.Style, emSize, new RectangleF(left, barHeight + 2 * bearer, right - left, line),
+					new StringFormat(StringFormatFlags.NoWrap) { Alignment = StringAlignment.Center });
 			}
-			brush.Dispose();
-			return new SizeF(width, height);
+			g.SmoothingMode = TextRenderingHint >= TextRenderingHint.AntiAliasGridFit ? SmoothingMode.AntiAlias : SmoothingMode.None;
+			if (DrawMessage)
+				g.FillPath(brush, path);
+			return size;
 		}
 
-		private static bool IsBar(ElementTypes el)
+		// スペースは0、バーは1、伸ばすロングバーは2です。
+		private int BarKind(ElementTypes el)
 		{
-			return el == ElementTypes.Bar || el == ElementTypes.LongBar || el == ElementTypes.WideBar;
+			return el == LongBar ? (FlatHeight ? 1 : 2) : el == Bar || el == WideBar ? 1 : 0;
 		}
 
 		#region エンコード
 
 		private ErrorNumbers Encode()
 		{
-			m_Elements = Type < Types.QRCode && (Type != Types.CustomBarCode || m_MatrixPattern == null) ? new List<ElementTypes>() : null;
+			m_Elements = Type < Types.QRCode && (Type != CustomBarCode || m_MatrixPattern == null) ? new List<ElementTypes>() : null;
 			m_Texts = new List<Tuple<string, int, int>>();
 			m_Matrices = new List<bool[,]>();
-			m_RowRatio = 1;
 			string v = Value;
 			switch (Type)
 			{
-			case Types.JAN13: case Types.JAN8: case Types.UPCA: case Types.UPCE:
+			case JAN13: case JAN8: case UPCA: case UPCE:
 				return EncodeJan(v);
-			case Types.ITF6: case Types.ITF14: case Types.ITF16: case Types.ITF:
+			case ITF6: case ITF14: case ITF16: case ITF:
 				return EncodeItf(v);
-			case Types.CodaBar:
+			case CodaBar:
 				return EncodeCodaBar(v);
-			case Types.Code39:
-				if (v.Any(c => Code39Chars.IndexOf(c) < 0 || c == '*'))
-					return ErrorNumbers.errValue;
-				if (CheckCharMode)
-					v += Code39Chars[v.Sum(c => Code39Chars.IndexOf(c)) % 43];
-				return AddChars("*" + v + "*", Code39Chars, Code39Codes, 9);
-			case Types.Code128: case Types.EAN128:
+			case Code39:
+				if (v.Any(c => Code39Chars.IndexOf(c, 0, 43) < 0))
+					return errValue;
+				return AddChars("*" + v + (CheckCharMode ? Code39Chars[v.Sum(c => Code39Chars.IndexOf(c)) % 43] + "*" : "*"), Code39Chars, Code39Codes, 9);
+			case Code128: case EAN128:
 				return EncodeCode128(v);
-			case Types.CustomBarCode:
+			case CustomBarCode:
 				return EncodeCustom(v);
 			case Types.QRCode:
 				return EncodeQR();
@@ -454,7 +422,7 @@ namespace WelvaLia
 			return s.All(c => c >= '0' && c <= '9');
 		}
 
-		// 右端の桁からi番目の重みweight(i)を掛けた和です。
+		// 右端の桁からi番目にweight(i)を掛けた和です。addDigitsなら積の各桁を足します。
 		private static int WeightSum(string s, Func<int, int> weight, bool addDigits)
 		{
 			int sum = 0;
@@ -471,16 +439,17 @@ namespace WelvaLia
 			return (char) ('0' + (10 - WeightSum(s, i => 3 - i % 2 * 2, false) % 10) % 10);
 		}
 
-		private void AddText(string text, int from, int to)
+		private ErrorNumbers AddText(string text, int from, int to)
 		{
 			m_Texts.Add(Tuple.Create(text, from, to));
+			return errNoError;
 		}
 
 		// 0が細、1が太の並びを、バーから始めてバーとスペースの交互に加えます。
 		private void AddWidths(string widths)
 		{
 			for (int i = 0; i < widths.Length; i++)
-				m_Elements.Add((ElementTypes) ((i % 2 == 0 ? 1 : 0) + (widths[i] - '0') * 3));
+				m_Elements.Add((ElementTypes) ((i + 1) % 2 + (widths[i] - '0') * 3));
 		}
 
 		private ErrorNumbers AddChars(string s, string chars, int[] codes, int count)
@@ -488,152 +457,123 @@ namespace WelvaLia
 			for (int i = 0; i < s.Length; i++)
 			{
 				if (i > 0)
-					m_Elements.Add(ElementTypes.Gap);
+					m_Elements.Add(Gap);
 				AddWidths(Convert.ToString(codes[chars.IndexOf(s[i])], 2).PadLeft(count, '0'));
 			}
-			AddText(s, 0, m_Elements.Count);
-			return ErrorNumbers.errNoError;
+			return AddText(s, 0, m_Elements.Count);
 		}
 
 		private ErrorNumbers EncodeJan(string v)
 		{
 			int len = new[] { 12, 7, 11, 7 }[(int) Type];
-			if (!IsDigits(v) || v.Length < len || v.Length > len + 1 || Type == Types.UPCE && v[0] > '1')
-				return ErrorNumbers.errValue;
+			if (!IsDigits(v) || v.Length < len || v.Length > len + 1 || Type == UPCE && v[0] > '1')
+				return errValue;
 			v = v.Substring(0, len);
-			v += Modulus10(Type == Types.UPCE ? UPCEReader.convertUPCEtoUPCA(v) : v);
+			v += Modulus10(Type == UPCE ? UPCEReader.convertUPCEtoUPCA(v) : v);
 			// UPC-Aは、先頭に0を付けたJAN-13と同じパターンです。
-			bool[] modules = Type == Types.JAN8 ? new EAN8Writer().encode(v) : Type == Types.UPCE ? new UPCEWriter().encode(v)
-				: new EAN13Writer().encode(Type == Types.UPCA ? "0" + v : v);
-			// ロングバーの範囲と、文字の範囲(先頭、文字数、開始と終了の要素)です。
-			int[] guards = new[] { new[] { 0, 3, 45, 50, 92, 95 }, new[] { 0, 3, 31, 36, 64, 67 }, new[] { 0, 10, 45, 50, 85, 95 }, new[] { 0, 3, 45, 51 } }[(int) Type];
-			int[] texts = new[] { new[] { 0, 1, -1, 0, 1, 6, 3, 45, 7, 6, 50, 92 }, new[] { 0, 4, 3, 31, 4, 4, 36, 64 },
-				new[] { 0, 1, -1, 0, 1, 5, 10, 45, 6, 5, 50, 85, 11, 1, 95, 96 }, new[] { 0, 1, -1, 0, 1, 6, 3, 45, 7, 1, 51, 52 } }[(int) Type];
+			bool[] modules = Type == JAN8 ? new EAN8Writer().encode(v) : Type == UPCE ? new UPCEWriter().encode(v)
+				: new EAN13Writer().encode(Type == UPCA ? "0" + v : v);
+			// 文字の組ごとの文字数と、その下に置く要素の範囲です。文字の組の外のバーがロングバーです。
+			int[] t = new[] { new[] { 1, -1, 0, 6, 3, 45, 6, 50, 92 }, new[] { 4, 3, 31, 4, 36, 64 },
+				new[] { 1, -1, 0, 5, 10, 45, 5, 50, 85, 1, 95, 96 }, new[] { 1, -1, 0, 6, 3, 45, 1, 51, 52 } }[(int) Type];
 			for (int i = 0; i < modules.Length; i++)
-			{
-				bool isLong = false;
-				for (int k = 0; k < guards.Length; k += 2)
-					isLong |= i >= guards[k] && i < guards[k + 1];
-				m_Elements.Add(!modules[i] ? ElementTypes.Space : isLong ? ElementTypes.LongBar : ElementTypes.Bar);
-			}
-			for (int k = 0; k < texts.Length; k += 4)
-				AddText(v.Substring(texts[k], texts[k + 1]), texts[k + 2], texts[k + 3]);
-			return ErrorNumbers.errNoError;
+				m_Elements.Add(!modules[i] ? Space : Enumerable.Range(0, t.Length / 3).Any(k => i >= t[k * 3 + 1] && i < t[k * 3 + 2]) ? Bar : LongBar);
+			for (int k = 0, p = 0; k < t.Length; p += t[k], k += 3)
+				AddText(v.Substring(p, t[k]), t[k + 1], t[k + 2]);
+			return errNoError;
 		}
 
 		private ErrorNumbers EncodeItf(string v)
 		{
-			int len = new[] { 5, 13, 15 }[Math.Min(2, Type - Types.ITF6)];
-			if (!IsDigits(v) || Type != Types.ITF && (v.Length < len || v.Length > len + 1))
-				return ErrorNumbers.errValue;
-			if (Type != Types.ITF)
-				v = v.Substring(0, len) + Modulus10(v.Substring(0, len));
-			else if (CheckCharMode)
+			int len = new[] { 5, 13, 15, v.Length }[Type - ITF6];
+			if (!IsDigits(v) || v.Length < len || v.Length > len + 1)
+				return errValue;
+			v = v.Substring(0, len);
+			if (Type != ITF || CheckCharMode)
 				v += Modulus10(v);
 			if (v.Length % 2 == 1)
 				v = "0" + v;
 			StringBuilder widths = new StringBuilder("0000");
-			for (int i = 0; i < v.Length; i += 2)
-				for (int k = 0; k < 5; k++)
-					widths.Append(ItfDigits[(v[i] - '0') * 5 + k]).Append(ItfDigits[(v[i + 1] - '0') * 5 + k]);
+			for (int i = 0; i < v.Length * 5; i++)
+				widths.Append(ItfDigits[(v[i / 10 * 2 + i % 2] - '0') * 5 + i % 10 / 2]);
 			AddWidths(widths.Append("100").ToString());
-			AddText(v, 0, m_Elements.Count);
-			return ErrorNumbers.errNoError;
+			return AddText(v, 0, m_Elements.Count);
 		}
 
 		private ErrorNumbers EncodeCodaBar(string v)
 		{
-			if (v.Any(c => CodaBarChars.IndexOf(c) < 0 || CodaBarChars.IndexOf(c) > 15))
-				return ErrorNumbers.errValue;
-			string stop = char.ToUpper(StopChar).ToString(), s = char.ToUpper(StartChar) + v;
-			if (CheckCharMode)
-			{
-				CheckPatterns p = CheckPattern;
-				int check;
-				if (p == CheckPatterns.Md16)
-					check = (16 - (s + stop).Sum(c => CodaBarChars.IndexOf(c)) % 16) % 16;
-				else if (!IsDigits(v) || p == CheckPatterns.Md11W && v.Length > 12 || p == CheckPatterns.DR7 && v.Length > 9)
-					return ErrorNumbers.errCheckPattern;
-				else if (p == CheckPatterns.DR7)
-					check = (int) (long.Parse("0" + v) % 7);
-				else if (p == CheckPatterns.Md11 || p == CheckPatterns.Md11W)
-				{
-					check = (11 - WeightSum(v, i => p == CheckPatterns.Md11 ? 2 + i % 6 : 2 + i, false) % 11) % 11;
-					if (check == 10)
-						return ErrorNumbers.errCheckDigit;
-				}
-				else
-					check = (10 - WeightSum(v, i => p == CheckPatterns.Md10W3 ? 3 - i % 2 * 2 : 2 - i % 2, p == CheckPatterns.Rz) % 10) % 10;
-				s += CodaBarChars[check];
-			}
-			return AddChars(s + stop, CodaBarChars, CodaBarCodes, 7);
+			if (v.Any(c => CodaBarChars.IndexOf(c, 0, 16) < 0))
+				return errValue;
+			string s = char.ToUpper(StartChar) + v, stop = char.ToUpper(StopChar).ToString();
+			CheckPatterns p = CheckPattern;
+			int check = 0;
+			if (!CheckCharMode)
+				return AddChars(s + stop, CodaBarChars, CodaBarCodes, 7);
+			if (p == CheckPatterns.Md16)
+				check = (16 - (s + stop).Sum(c => CodaBarChars.IndexOf(c)) % 16) % 16;
+			else if (!IsDigits(v) || p == CheckPatterns.Md11W && v.Length > 12 || p == CheckPatterns.DR7 && v.Length > 9)
+				return errCheckPattern;
+			else if (p == CheckPatterns.DR7)
+				check = (int) (long.Parse("0" + v) % 7);
+			else if (p == CheckPatterns.Md11 || p == CheckPatterns.Md11W)
+				check = (11 - WeightSum(v, i => p == CheckPatterns.Md11 ? 2 + i % 6 : 2 + i, false) % 11) % 11;
+			else
+				check = (10 - WeightSum(v, i => p == CheckPatterns.Md10W3 ? 3 - i % 2 * 2 : 2 - i % 2, p == CheckPatterns.Rz) % 10) % 10;
+			return check == 10 && p != CheckPatterns.Md16 ? errCheckDigit : AddChars(s + CodaBarChars[check] + stop, CodaBarChars, CodaBarCodes, 7);
 		}
 
 		private ErrorNumbers EncodeCode128(string v)
 		{
 			if (v.Any(c => c > 127))
-				return ErrorNumbers.errValue;
+				return errValue;
 			Dictionary<EncodeHintType, object> hints = new Dictionary<EncodeHintType, object>();
 			if (CodeSet != CodeSets.CodeSetAuto)
 				hints[EncodeHintType.FORCE_CODE_SET] = CodeSet.ToString().Substring(7);
 			string contents = v;
-			if (Type == Types.EAN128)
+			if (Type == EAN128)
 			{
-				MatchCollection ais = Regex.Matches(v, @"\((\d{2,4})\)([^()]+)");
-				if (ais.Count == 0 || string.Concat(ais.Cast<Match>().Select(m => m.Value)) != v)
-					return ErrorNumbers.errValue;
-				contents = "";
-				for (int i = 0; i < ais.Count; i++)
-				{
-					int prefix = int.Parse(ais[i].Groups[1].Value.Substring(0, 2));
-					bool fixedLength = prefix <= 4 || prefix >= 11 && prefix <= 20 || prefix >= 31 && prefix <= 36 || prefix == 41;
-					contents += ais[i].Groups[1].Value + ais[i].Groups[2].Value + (fixedLength || i == ais.Count - 1 ? "" : "\u00f1");
-				}
+				// (AI)データの並びです。長さが決まっていないAIの後にはFNC1を置きます。
+				Match[] ais = Regex.Matches(v, @"\((\d{2,4})\)([^()]+)").Cast<Match>().ToArray();
+				if (ais.Length == 0 || string.Concat(ais.Select(m => m.Value)) != v)
+					return errValue;
+				contents = string.Concat(ais.Select((m, i) => m.Groups[1].Value + m.Groups[2].Value
+					+ (i == ais.Length - 1 || Regex.IsMatch(m.Value, @"^\((0[0-4]|1[1-9]|20|3[1-6]|41)") ? "" : "\u00f1")));
 				hints[EncodeHintType.GS1_FORMAT] = true;
 			}
-			bool[] modules;
 			try
 			{
-				modules = new Code128Writer().encode(contents, hints);
+				foreach (bool b in new Code128Writer().encode(contents, hints))
+					m_Elements.Add(b ? Bar : Space);
 			}
 			catch (ArgumentException)
 			{
-				return ErrorNumbers.errCodeSet;
+				return errCodeSet;
 			}
-			foreach (bool b in modules)
-				m_Elements.Add(b ? ElementTypes.Bar : ElementTypes.Space);
-			AddText(v, 0, m_Elements.Count);
-			return ErrorNumbers.errNoError;
+			return AddText(v, 0, m_Elements.Count);
 		}
 
 		private ErrorNumbers EncodeCustom(string v)
 		{
 			if (m_MatrixPattern != null)
 			{
-				int w = m_MatrixSize.Width, h = m_MatrixSize.Height;
-				if (w <= 0 || h <= 0 || m_MatrixPattern.Length != w * h)
-					return ErrorNumbers.errValue;
-				bool[,] m = new bool[w, h];
+				int w = m_MatrixSize.Width;
+				if (w <= 0 || m_MatrixPattern.Length != w * m_MatrixSize.Height)
+					return errValue;
+				bool[,] m = new bool[w, m_MatrixSize.Height];
 				for (int i = 0; i < m_MatrixPattern.Length; i++)
 					m[i % w, i / w] = m_MatrixPattern[i] != 0;
 				m_Matrices.Add(m);
-				return ErrorNumbers.errNoError;
+				return errNoError;
 			}
-			foreach (byte b in m_Pattern ?? new byte[0])
-			{
-				if (b > (byte) ElementTypes.Gap)
-					return ErrorNumbers.errValue;
-				m_Elements.Add((ElementTypes) b);
-			}
-			AddText(v, 0, m_Elements.Count);
-			return ErrorNumbers.errNoError;
+			m_Elements.AddRange((m_Pattern ?? new byte[0]).Select(b => (ElementTypes) b));
+			return m_Elements.Any(el => el > Gap) ? errValue : AddText(v, 0, m_Elements.Count);
 		}
 
 		private ErrorNumbers EncodePdf()
 		{
 			string v = NativeValue;
 			if (v.Length == 0)
-				return ErrorNumbers.errPDFSourceIsEmpty;
+				return errPDFSourceIsEmpty;
 			Dictionary<EncodeHintType, object> hints = new Dictionary<EncodeHintType, object>
 			{
 				{ EncodeHintType.MARGIN, 0 },
@@ -645,122 +585,101 @@ namespace WelvaLia
 			BitMatrix bm;
 			try
 			{
+				// 高さが幅より大きいと、PDF417Writerはシンボルを回転させます。
 				bm = new PDF417Writer().encode(v, BarcodeFormat.PDF_417, 0, 0, hints);
-				for (int y = 0; y < bm.Height; y++)
-					if (!bm[0, y])
-					{
-						bm = new PDF417Writer().encode(v, BarcodeFormat.PDF_417, 0, 1, hints);
-						break;
-					}
+				if (Enumerable.Range(0, bm.Height).Any(y => !bm[0, y]))
+					bm = new PDF417Writer().encode(v, BarcodeFormat.PDF_417, 0, 1, hints);
 			}
 			catch (WriterException)
 			{
-				return PDFColumn > 0 || PDFRow > 0 ? ErrorNumbers.errPDFSymbolOver : ErrorNumbers.errPDFSourceIsLarge;
+				return PDFColumn > 0 || PDFRow > 0 ? errPDFSymbolOver : errPDFSourceIsLarge;
 			}
 			bool[,] m = new bool[bm.Width, bm.Height / 4];
-			for (int x = 0; x < bm.Width; x++)
-				for (int y = 0; y < bm.Height / 4; y++)
-					m[x, y] = bm[x, y * 4];
+			for (int i = 0; i < m.Length; i++)
+				m[i % bm.Width, i / bm.Width] = bm[i % bm.Width, i / bm.Width * 4];
 			m_Matrices.Add(m);
-			m_RowRatio = PDFRatio;
-			return ErrorNumbers.errNoError;
+			return errNoError;
 		}
 
 		private ErrorNumbers EncodeQR()
 		{
-			// エスケープを読み、データのバイトとその前に置くECI指定番号(なければ-1)にします。
+			// エスケープを読み、データのバイトと、その前に置くECI番号(なければ-1)にします。
 			byte[] src = ValueB;
 			List<byte> data = new List<byte>();
 			List<int> ecis = new List<int>();
 			int eci = -1;
 			for (int i = 0; i < src.Length; i++)
 			{
-				if (QREscCode != 0 && src[i] == QREscCode)
+				if (QREscCode != 0 && src[i] == QREscCode && (i + 1 >= src.Length || src[++i] != QREscCode))
 				{
-					if (i + 1 < src.Length && src[i + 1] == QREscCode)
-						i++;
-					else
-					{
-						string digits = i + 7 <= src.Length ? Encoding.ASCII.GetString(src, i + 1, 6) : "";
-						if (digits.Length < 6 || !IsDigits(digits))
-							return ErrorNumbers.errQREscSeq;
-						eci = int.Parse(digits);
-						if (eci > 811799)
-							return ErrorNumbers.errQRECIAssin;
-						i += 6;
-						continue;
-					}
+					string digits = i + 6 <= src.Length ? Encoding.ASCII.GetString(src, i, 6) : "";
+					if (digits.Length < 6 || !IsDigits(digits))
+						return errQREscSeq;
+					eci = int.Parse(digits);
+					if (eci > 811799)
+						return errQRECIAssin;
+					i += 5;
+					continue;
 				}
 				data.Add(src[i]);
 				ecis.Add(eci);
 				eci = -1;
 			}
 			if (data.Count == 0)
-				return ErrorNumbers.errQRSourceIsEmpty;
+				return errQRSourceIsEmpty;
 			int count = QRConnect == QRConnects.ManualConn ? QRSymbolNumber : 1, version = (int) QRType;
 			if (count > data.Count)
-				return ErrorNumbers.errQRConnect;
-			if (QRConnect == QRConnects.AutoConn)
-				for (; QRBits(data.Count, ecis, count, version > 0 ? version : 40) == null; count++)
-					if (count == 16)
-						return ErrorNumbers.errQRTooManySymbol;
-			if (version == 0)
-				for (version = 1; version <= 40 && QRBits(data.Count, ecis, count, version) == null; version++)
-					;
-			if (version > 40 || QRBits(data.Count, ecis, count, version) == null)
-				return QRConnect == QRConnects.NotConn && QRType == QRTypes.QRAuto ? ErrorNumbers.errQRSourceIsLarge : ErrorNumbers.errQRSymbolOver;
+				return errQRConnect;
+			for (; QRConnect == QRConnects.AutoConn && QRParts(data, ecis, count, version > 0 ? version : 40) == null; count++)
+				if (count == 16)
+					return errQRTooManySymbol;
+			for (version = Math.Max(version, 1); version < 40 && QRType == QRTypes.QRAuto && QRParts(data, ecis, count, version) == null; version++)
+				;
+			List<BitArray> parts = QRParts(data, ecis, count, version);
+			if (parts == null)
+				return QRConnect == QRConnects.NotConn && QRType == QRTypes.QRAuto ? errQRSourceIsLarge : errQRSymbolOver;
 			QRAutoType = (QRTypes) version;
+			foreach (BitArray bits in parts)
+				m_Matrices.Add(QRMatrix(bits, QRVersion.getVersionForNumber(version)));
+			return errNoError;
+		}
+
+		// データをcount個のシンボルに分けて、それぞれのビット列にします。versionに収まらなければnullです。
+		private List<BitArray> QRParts(List<byte> data, List<int> ecis, int count, int version)
+		{
 			QRVersion ver = QRVersion.getVersionForNumber(version);
-			int parity = data.Aggregate(0, (a, b) => a ^ b), start = 0;
-			foreach (int length in QRBits(data.Count, ecis, count, version))
+			List<BitArray> parts = new List<BitArray>();
+			for (int n = 0, start = 0, end; n < count; n++, start = end)
 			{
+				end = start + data.Count / count + (n < data.Count % count ? 1 : 0);
 				BitArray bits = new BitArray();
 				if (count > 1)
 				{
 					bits.appendBits(3, 4);
-					bits.appendBits(m_Matrices.Count, 4);
+					bits.appendBits(n, 4);
 					bits.appendBits(count - 1, 4);
-					bits.appendBits(parity, 8);
+					bits.appendBits(data.Aggregate(0, (a, b) => a ^ b), 8);
 				}
-				for (int i = start, end; i < start + length; i = end)
+				for (int i = start, j; i < end; i = j)
 				{
-					for (end = i + 1; end < start + length && ecis[end] < 0; end++)
+					for (j = i + 1; j < end && ecis[j] < 0; j++)
 						;
-					if (ecis[i] >= 0)
+					int e = ecis[i];
+					if (e >= 0)
 					{
 						bits.appendBits(7, 4);
-						bits.appendBits(ecis[i] < 128 ? ecis[i] : ecis[i] < 16384 ? ecis[i] | 0x8000 : ecis[i] | 0xC00000, ecis[i] < 128 ? 8 : ecis[i] < 16384 ? 16 : 24);
+						bits.appendBits(e < 128 ? e : e < 16384 ? e | 0x8000 : e | 0xC00000, e < 128 ? 8 : e < 16384 ? 16 : 24);
 					}
 					bits.appendBits(4, 4);
-					bits.appendBits(end - i, Mode.BYTE.getCharacterCountBits(ver));
-					for (int k = i; k < end; k++)
+					bits.appendBits(j - i, Mode.BYTE.getCharacterCountBits(ver));
+					for (int k = i; k < j; k++)
 						bits.appendBits(data[k], 8);
 				}
-				start += length;
-				m_Matrices.Add(QRMatrix(bits, ver));
-			}
-			return ErrorNumbers.errNoError;
-		}
-
-		// count個のシンボルに分けたデータの長さです。versionに収まらなければnullです。
-		private int[] QRBits(int total, List<int> ecis, int count, int version)
-		{
-			QRVersion ver = QRVersion.getVersionForNumber(version);
-			int[] lengths = new int[count];
-			for (int n = 0, start = 0; n < count; start += lengths[n++])
-			{
-				lengths[n] = total / count + (n < total % count ? 1 : 0);
-				int bits = count > 1 ? 20 : 0, cc = Mode.BYTE.getCharacterCountBits(ver);
-				for (int i = start; i < start + lengths[n]; i++)
-				{
-					bits += 8;
-					if (i == start || ecis[i] >= 0)
-						bits += 4 + cc + (ecis[i] < 0 ? 0 : ecis[i] < 128 ? 12 : ecis[i] < 16384 ? 20 : 28);
-				}
-				if (bits > DataCodewords(ver) * 8)
+				if (bits.Size > DataCodewords(ver) * 8)
 					return null;
+				parts.Add(bits);
 			}
-			return lengths;
+			return parts;
 		}
 
 		private ErrorCorrectionLevel QRErrorLevel
@@ -773,10 +692,10 @@ namespace WelvaLia
 			return ver.TotalCodewords - ver.getECBlocksForLevel(QRErrorLevel).TotalECCodewords;
 		}
 
-		// 終端とパディングを加え、RSブロックに分けて誤り訂正コード語を付け、インタリーブしてマスクを掛けます。
+		// 終端とパディングを加え、ブロックごとに誤り訂正コード語を付けてインタリーブし、マスクを掛けます。
 		private bool[,] QRMatrix(BitArray bits, QRVersion ver)
 		{
-			int capacity = DataCodewords(ver) * 8;
+			int capacity = DataCodewords(ver) * 8, offset = 0;
 			bits.appendBits(0, Math.Min(4, capacity - bits.Size));
 			bits.appendBits(0, (8 - bits.Size % 8) % 8);
 			for (int i = 0; bits.Size < capacity; i++)
@@ -784,19 +703,19 @@ namespace WelvaLia
 			byte[] bytes = new byte[capacity / 8];
 			bits.toBytes(0, bytes, 0, bytes.Length);
 			QRVersion.ECBlocks ecBlocks = ver.getECBlocksForLevel(QRErrorLevel);
-			int ec = ecBlocks.ECCodewordsPerBlock, offset = 0;
+			int ec = ecBlocks.ECCodewordsPerBlock;
 			List<int[]> blocks = new List<int[]>();
 			foreach (QRVersion.ECB ecb in ecBlocks.getECBlocks())
 				for (int n = 0; n < ecb.Count; n++, offset += ecb.DataCodewords)
 				{
 					int[] block = new int[ecb.DataCodewords + ec];
-					for (int k = 0; k < ecb.DataCodewords; k++)
-						block[k] = bytes[offset + k];
+					Array.Copy(bytes, offset, block, 0, ecb.DataCodewords);
 					new ReedSolomonEncoder(GenericGF.QR_CODE_FIELD_256).encode(block, ec);
 					blocks.Add(block);
 				}
+			// データコード語をブロックの順に並べ、次に誤り訂正コード語を並べます。
 			BitArray final = new BitArray();
-			for (int i = 0; i < blocks.Max(b => b.Length - ec); i++)
+			for (int i = 0; i < blocks.Last().Length - ec; i++)
 				foreach (int[] block in blocks.Where(b => i < b.Length - ec))
 					final.appendBits(block[i], 8);
 			for (int i = 0; i < ec; i++)
@@ -806,17 +725,15 @@ namespace WelvaLia
 			bool[,] result = new bool[dim, dim];
 			for (int mask = 0; mask < 8; mask++)
 			{
-				if (QRMask != QRMasks.AutoMask && mask != (int) QRMask - 1)
-					continue;
 				ByteMatrix m = new ByteMatrix(dim, dim);
 				MatrixUtil.buildMatrix(final, QRErrorLevel, ver, mask, m);
 				int penalty = MaskUtil.applyMaskPenaltyRule1(m) + MaskUtil.applyMaskPenaltyRule2(m) + MaskUtil.applyMaskPenaltyRule3(m) + MaskUtil.applyMaskPenaltyRule4(m);
-				if (penalty >= best)
-					continue;
-				best = penalty;
-				for (int x = 0; x < dim; x++)
-					for (int y = 0; y < dim; y++)
-						result[x, y] = m[x, y] == 1;
+				if (QRMask == QRMasks.AutoMask ? penalty < best : mask == (int) QRMask - 1)
+				{
+					best = penalty;
+					for (int i = 0; i < dim * dim; i++)
+						result[i % dim, i / dim] = m[i % dim, i / dim] == 1;
+				}
 			}
 			return result;
 		}

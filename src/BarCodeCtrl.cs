@@ -682,6 +682,7 @@ namespace WelvaLia
 
 		protected override void OnSizeChanged(EventArgs e)
 		{
+			base.OnSizeChanged(e);
 			PropertyChange();
 		}
 

@@ -1,0 +1,24 @@
+using System;
+using System.Windows.Forms;
+using WelvaLia;
+
+// BarCodeCtrl を置いたフォームです。右の PropertyGrid で設定を変えられます。
+// 使い方: BarCodeDemo [種類 [値]]  例: BarCodeDemo QRCode "Hello"
+static class Program
+{
+	[STAThread]
+	static void Main(string[] args)
+	{
+		Form form = new Form { Text = "BarCodeDemo", Width = 800, Height = 500 };
+		BarCodeCtrl bar = new BarCodeCtrl();
+		bar.Error += (s, e) => form.Text = bar.ErrorMessage;
+		if (args.Length > 0)
+			bar.Type = (Types) Enum.Parse(typeof(Types), args[0]);
+		if (args.Length > 1)
+			bar.Value = args[1];
+		PropertyGrid grid = new PropertyGrid { SelectedObject = bar, Dock = DockStyle.Right, Width = 300 };
+		form.Controls.Add(bar);
+		form.Controls.Add(grid);
+		Application.Run(form);
+	}
+}
