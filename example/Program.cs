@@ -2,8 +2,7 @@ using System;
 using System.Windows.Forms;
 using WelvaLia;
 
-// BarCodeCtrl を置いたフォームです。右の PropertyGrid で設定を変えられます。
-// 使い方: BarCodeDemo [種類 [値]]  例: BarCodeDemo QRCode "Hello"
+// BarCodeDemo [Type [Value]]
 static class Program
 {
 	[STAThread]
@@ -16,9 +15,8 @@ static class Program
 			bar.Type = (Types) Enum.Parse(typeof(Types), args[0]);
 		if (args.Length > 1)
 			bar.Value = args[1];
-		PropertyGrid grid = new PropertyGrid { SelectedObject = bar, Dock = DockStyle.Right, Width = 300 };
 		form.Controls.Add(bar);
-		form.Controls.Add(grid);
+		form.Controls.Add(new PropertyGrid { SelectedObject = bar, Dock = DockStyle.Right, Width = 300 });
 		Application.Run(form);
 	}
 }

@@ -16,16 +16,15 @@ using ZXing.OneD;
 using ZXing.PDF417;
 using ZXing.PDF417.Internal;
 using ZXing.QrCode.Internal;
+using static WelvaLia.CheckPatterns;
 using static WelvaLia.ErrorNumbers;
 using static WelvaLia.ElementTypes;
+using static WelvaLia.QRConnects;
 using static WelvaLia.Types;
 using QRVersion = ZXing.QrCode.Internal.Version;
 
 namespace WelvaLia
 {
-	/// <summary>
-	/// バーコードの設定、エンコード、描画と出力を行うクラスです。
-	/// </summary>
 	internal class BarCodeClass
 	{
 		private const string CodaBarChars = "0123456789-$:/.+ABCD";
@@ -45,8 +44,6 @@ namespace WelvaLia
 		private List<Tuple<string, int, int>> m_Texts;
 		private List<bool[,]> m_Matrices;
 
-		#region プロパティー
-
 		public Types Type { get; set; }
 		public Types _Type { get { return Type; } set { Type = value; } }
 
@@ -55,13 +52,14 @@ namespace WelvaLia
 			get { return m_nUnit; }
 			set
 			{
-				Element = m_Conv.ConvertUnits(m_nUnit, value, Element, DpiX);
-				Point = m_Conv.ConvertUnits(m_nUnit, value, Point, DpiX);
-				BarWidth = m_Conv.ConvertUnits(m_nUnit, value, BarWidth, DpiX);
-				Quiet = m_Conv.ConvertUnits(m_nUnit, value, Quiet, DpiX);
-				CharGap = m_Conv.ConvertUnits(m_nUnit, value, CharGap, DpiX);
-				BarHeight = m_Conv.ConvertUnits(m_nUnit, value, BarHeight, DpiY);
-				FontSize = m_Conv.ConvertUnits(m_nUnit, value, FontSize, DpiY);
+				Func<float, float, float> to = (v, dpi) => m_Conv.ConvertUnits(m_nUnit, value, v, dpi);
+				Element = to(Element, DpiX);
+				Point = to(Point, DpiX);
+				BarWidth = to(BarWidth, DpiX);
+				Quiet = to(Quiet, DpiX);
+				CharGap = to(CharGap, DpiX);
+				BarHeight = to(BarHeight, DpiY);
+				FontSize = to(FontSize, DpiY);
 				m_nUnit = value;
 			}
 		}
@@ -111,17 +109,8 @@ namespace WelvaLia
 		public int WhiteBarRevisionValue { get; set; }
 		public byte[] ValueB { get; set; } = new byte[0];
 
-		public string Value
-		{
-			get { return Encoding.GetEncoding(932).GetString(ValueB); }
-			set { ValueB = Encoding.GetEncoding(932).GetBytes(value); }
-		}
-
-		public string NativeValue
-		{
-			get { return Encoding.GetEncoding(28591).GetString(ValueB); }
-			set { ValueB = Encoding.GetEncoding(28591).GetBytes(value); }
-		}
+		public string Value { get { return Encoding.GetEncoding(932).GetString(ValueB); } set { ValueB = Encoding.GetEncoding(932).GetBytes(value); } }
+		public string NativeValue { get { return Encoding.GetEncoding(28591).GetString(ValueB); } set { ValueB = Encoding.GetEncoding(28591).GetBytes(value); } }
 
 		public ErrorNumbers ErrorNumber
 		{
@@ -134,7 +123,7 @@ namespace WelvaLia
 					: Type == CodaBar && ("ABCDabcd".IndexOf(StartChar) < 0 || "ABCDabcd".IndexOf(StopChar) < 0) ? errValue
 					: Bad(CheckPattern) ? errCheckPattern : Bad(CodeSet) ? errCodeSet : QRModel != QRModels.QRModel2 ? errQRModel
 					: Bad(QRType) ? errQRType : Bad(QRLevel) ? errQRLevel : Bad(QRMask) ? errQRMask : Bad(QRConnect) ? errQRConnectAct
-					: QRConnect == QRConnects.ManualConn && (QRSymbolNumber < 1 || QRSymbolNumber > 16) ? errQRConnect
+					: QRConnect == ManualConn && (QRSymbolNumber < 1 || QRSymbolNumber > 16) ? errQRConnect
 					: Bad(PDFModel) ? errPDFModel : PDFColumn < 0 || PDFColumn > 30 ? errPDFColumn
 					: PDFRow != 0 && (PDFRow < 3 || PDFRow > 90) ? errPDFRow : PDFLevel < 0 || PDFLevel > 8 ? errPDFLevel
 					: PDFRatio <= 0 ? errPDFAspectRatio : errNoError;
@@ -150,21 +139,13 @@ namespace WelvaLia
 				switch (e)
 				{
 				case errNoError: return "";
-				case errValue: return "データが不正です。";
-				case errCheckDigit: return "チェックキャラクタを計算できません。";
+				case errValue: case errCheckDigit: case errQREscSeq: case errQRECIAssin: return "データが不正です。";
 				case errQRSourceIsEmpty: case errPDFSourceIsEmpty: return "データがありません。";
-				case errQRSourceIsLarge: case errPDFSourceIsLarge: case errQRSymbolOver: case errPDFSymbolOver: return "データがシンボルに収まりません。";
-				case errQREscSeq: return "エスケープシーケンスが不正です。";
-				case errQRECIAssin: return "ECI番号が不正です。";
-				case errQRTooManySymbol: case errQRConnect: return "連結するシンボルの数が不正です。";
+				case errQRSourceIsLarge: case errPDFSourceIsLarge: case errQRSymbolOver: case errPDFSymbolOver: case errQRTooManySymbol: return "データが大きすぎます。";
 				}
 				return e.ToString().Substring(3) + "の設定が不正です。";
 			}
 		}
-
-		#endregion
-
-		#region メソッド
 
 		public void SetPattern(byte[] Pattern)
 		{
@@ -183,7 +164,7 @@ namespace WelvaLia
 		{
 			if (ErrorNumber != errNoError)
 				return SizeF.Empty;
-			bool turn = ((int) Rotate & 1) == 1;
+			bool turn = (int) Rotate % 2 == 1;
 			SizeF sf = Paint(null, turn ? dpiY : dpiX, turn ? dpiX : dpiY);
 			if (turn)
 				sf = new SizeF(sf.Height, sf.Width);
@@ -236,17 +217,19 @@ namespace WelvaLia
 
 		public Metafile GetMetafile()
 		{
-			return ErrorNumber == errNoError ? Record(null, null) : null;
+			return Record(null, new MemoryStream());
 		}
 
 		public bool SaveMetafile(string strFileName)
 		{
-			return Save(strFileName, null);
+			using (Metafile mf = Record(strFileName, null))
+				return mf != null;
 		}
 
 		public bool SaveMetafile(Stream stream)
 		{
-			return Save(null, stream);
+			using (Metafile mf = Record(null, stream))
+				return mf != null;
 		}
 
 		public bool PrintBarCode(float fx, float fy, string DocumentName)
@@ -273,63 +256,46 @@ namespace WelvaLia
 			}
 		}
 
-		#endregion
-
 		private static bool Bad(Enum value)
 		{
 			return !Enum.IsDefined(value.GetType(), value);
 		}
 
-		// 長さ(Unit)を解像度dpiのピクセルにします。srcDpiはPixel単位の長さの解像度です。
 		private float ToPixel(float value, float dpi, float srcDpi)
 		{
 			return m_nUnit == Units.Pixel ? m_Conv.ConvertPixel(srcDpi, dpi, value) : m_Conv.ConvertUnits(m_nUnit, Units.Pixel, value, dpi);
 		}
 
-		private float Zoomed(float value, float dpi, float srcDpi)
-		{
-			return ToPixel(value * Zoom / 100, dpi, srcDpi);
-		}
-
-		private bool Save(string file, Stream stream)
-		{
-			if (ErrorNumber != errNoError)
-				return false;
-			try
-			{
-				Record(file, stream).Dispose();
-				return true;
-			}
-			catch (Exception)
-			{
-				return false;
-			}
-		}
-
 		private Metafile Record(string file, Stream stream)
 		{
 			RectangleF frame = new RectangleF(PointF.Empty, GetBarCodeSize(Units.Pixel, DpiX, DpiY));
-			using (Graphics rg = Graphics.FromImage(new Bitmap(1, 1)))
+			if (frame.IsEmpty)
+				return null;
+			try
 			{
+				Graphics rg = Graphics.FromImage(new Bitmap(1, 1));
 				IntPtr hdc = rg.GetHdc();
-				Metafile mf = file != null ? new Metafile(file, hdc, frame, MetafileFrameUnit.Pixel, EmfType)
-					: stream != null ? new Metafile(stream, hdc, frame, MetafileFrameUnit.Pixel, EmfType)
-					: new Metafile(hdc, frame, MetafileFrameUnit.Pixel, EmfType);
+				Metafile mf = file != null ? new Metafile(file, hdc, frame, MetafileFrameUnit.Pixel, EmfType) : new Metafile(stream, hdc, frame, MetafileFrameUnit.Pixel, EmfType);
 				rg.ReleaseHdc(hdc);
 				using (Graphics g = Graphics.FromImage(mf))
 					Draw(g, true, DpiX, DpiY);
 				return mf;
 			}
+			catch (Exception)
+			{
+				return null;
+			}
 		}
 
-		// シンボルを回転前の向きで描き(gがnullなら描かずに)、その大きさをピクセルで返します。
+		// 回転前の向きで描き(gがnullなら描かずに)、大きさを返します。
 		private SizeF Paint(Graphics g, float dpiH, float dpiV)
 		{
-			float quiet = Zoomed(Quiet, dpiH, DpiX), quietV = Zoomed(Quiet, dpiV, DpiY), width = 0, height = 0;
+			Func<float, float> h = v => ToPixel(v * Zoom / 100, dpiH, DpiX), vt = v => ToPixel(v * Zoom / 100, dpiV, DpiY);
+			float quiet = h(Quiet), quietV = vt(Quiet), width = 0, height = 0;
 			Brush brush = new SolidBrush(BarColor);
 			if (m_Elements == null)
 			{
-				float module = Math.Max(1, Zoomed(Point, dpiH, DpiX)), row = Math.Max(1, Zoomed(Point * (Type == PDF417 ? PDFRatio : 1), dpiV, DpiY));
+				float module = Math.Max(1, h(Point)), row = Math.Max(1, vt(Point * (Type == PDF417 ? PDFRatio : 1)));
 				foreach (bool[,] m in m_Matrices)
 				{
 					width += quiet;
@@ -342,14 +308,14 @@ namespace WelvaLia
 				}
 				return new SizeF(width, height);
 			}
-			float narrow = Math.Max(1, Zoomed(Element, dpiH, DpiX)), wide = Math.Max(1, Zoomed(Element * BarRatio, dpiH, DpiX));
-			float barHeight = Zoomed(BarHeight, dpiV, DpiY), bearer = Bearer ? Math.Max(1, Zoomed(Element * 2, dpiV, DpiX)) : 0;
-			float emSize = FontSize > 0 ? Zoomed(FontSize, dpiV, DpiY) : m_Conv.ConvertGraphicsUnits(Font.Unit, Units.Pixel, Font.Size * Zoom / 100, dpiV);
+			float narrow = Math.Max(1, h(Element)), wide = Math.Max(1, h(Element * BarRatio));
+			float barHeight = vt(BarHeight), bearer = Bearer ? Math.Max(1, ToPixel(Element * Zoom / 50, dpiV, DpiX)) : 0;
+			float emSize = FontSize > 0 ? vt(FontSize) : m_Conv.ConvertGraphicsUnits(Font.Unit, Units.Pixel, Font.Size * Zoom / 100, dpiV);
 			float line = DrawMessage ? (float) Math.Ceiling(emSize * m_Conv.ConvertFromFontSize(Font)) : 0;
 			float[] xs = new float[m_Elements.Count + 1];
 			for (int i = 0; i < m_Elements.Count; i++)
-				xs[i + 1] = xs[i] + (m_Elements[i] == Gap ? Zoomed(CharGap, dpiH, DpiX) : m_Elements[i] >= WideSpace ? wide : narrow);
-			float bars = BarWidth > 0 ? Zoomed(BarWidth, dpiH, DpiX) : xs[xs.Length - 1], scale = bars / Math.Max(1, xs[xs.Length - 1]);
+				xs[i + 1] = xs[i] + (m_Elements[i] == Gap ? h(CharGap) : m_Elements[i] >= WideSpace ? wide : narrow);
+			float bars = BarWidth > 0 ? h(BarWidth) : xs[xs.Length - 1], scale = bars / Math.Max(1, xs[xs.Length - 1]);
 			for (int i = 0; i < xs.Length; i++)
 				xs[i] = quiet + (float) Math.Round(xs[i] * scale);
 			width = bars + 2 * quiet;
@@ -358,15 +324,14 @@ namespace WelvaLia
 				return size;
 			g.FillRectangle(brush, 0, 0, width, bearer);
 			g.FillRectangle(brush, 0, bearer + barHeight, width, bearer);
-			// 同じ高さで続くバーは、一本のバーとして描きます。
 			for (int i = 0, j; i < m_Elements.Count; i = j)
 			{
-				int h = BarKind(m_Elements[i]);
-				for (j = i + 1; j < m_Elements.Count && h > 0 && BarKind(m_Elements[j]) == h; j++)
+				int kind = BarKind(m_Elements[i]);
+				for (j = i + 1; j < m_Elements.Count && kind > 0 && BarKind(m_Elements[j]) == kind; j++)
 					;
 				float w = xs[j] - xs[i], drawn = w * BlackRatio / 100 + BlackBarRevisionValue - WhiteBarRevisionValue;
-				if (h > 0)
-					g.FillRectangle(brush, xs[i] + (w - drawn) / 2, bearer, drawn, barHeight + (h - 1) * line / 2);
+				if (kind > 0)
+					g.FillRectangle(brush, xs[i] + (w - drawn) / 2, bearer, drawn, barHeight + (kind - 1) * line / 2);
 			}
 			GraphicsPath path = new GraphicsPath();
 			foreach (Tuple<string, int, int> t in m_Texts)
@@ -381,13 +346,10 @@ namespace WelvaLia
 			return size;
 		}
 
-		// スペースは0、バーは1、伸ばすロングバーは2です。
 		private int BarKind(ElementTypes el)
 		{
 			return el == LongBar ? (FlatHeight ? 1 : 2) : el == Bar || el == WideBar ? 1 : 0;
 		}
-
-		#region エンコード
 
 		private ErrorNumbers Encode()
 		{
@@ -404,9 +366,7 @@ namespace WelvaLia
 			case CodaBar:
 				return EncodeCodaBar(v);
 			case Code39:
-				if (v.Any(c => Code39Chars.IndexOf(c, 0, 43) < 0))
-					return errValue;
-				return AddChars("*" + v + (CheckCharMode ? Code39Chars[v.Sum(c => Code39Chars.IndexOf(c)) % 43] + "*" : "*"), Code39Chars, Code39Codes, 9);
+				return v.Any(c => Code39Chars.IndexOf(c, 0, 43) < 0) ? errValue : AddChars("*" + v + (CheckCharMode ? Code39Chars[v.Sum(c => Code39Chars.IndexOf(c)) % 43] + "*" : "*"), Code39Chars, Code39Codes, 9);
 			case Code128: case EAN128:
 				return EncodeCode128(v);
 			case CustomBarCode:
@@ -422,7 +382,6 @@ namespace WelvaLia
 			return s.All(c => c >= '0' && c <= '9');
 		}
 
-		// 右端の桁からi番目にweight(i)を掛けた和です。addDigitsなら積の各桁を足します。
 		private static int WeightSum(string s, Func<int, int> weight, bool addDigits)
 		{
 			int sum = 0;
@@ -445,7 +404,7 @@ namespace WelvaLia
 			return errNoError;
 		}
 
-		// 0が細、1が太の並びを、バーから始めてバーとスペースの交互に加えます。
+		// 0が細、1が太。バーから始めて交互に加えます。
 		private void AddWidths(string widths)
 		{
 			for (int i = 0; i < widths.Length; i++)
@@ -470,10 +429,9 @@ namespace WelvaLia
 				return errValue;
 			v = v.Substring(0, len);
 			v += Modulus10(Type == UPCE ? UPCEReader.convertUPCEtoUPCA(v) : v);
-			// UPC-Aは、先頭に0を付けたJAN-13と同じパターンです。
 			bool[] modules = Type == JAN8 ? new EAN8Writer().encode(v) : Type == UPCE ? new UPCEWriter().encode(v)
 				: new EAN13Writer().encode(Type == UPCA ? "0" + v : v);
-			// 文字の組ごとの文字数と、その下に置く要素の範囲です。文字の組の外のバーがロングバーです。
+			// 文字の組の文字数と範囲です。組の外のバーはロングバーです。
 			int[] t = new[] { new[] { 1, -1, 0, 6, 3, 45, 6, 50, 92 }, new[] { 4, 3, 31, 4, 36, 64 },
 				new[] { 1, -1, 0, 5, 10, 45, 5, 50, 85, 1, 95, 96 }, new[] { 1, -1, 0, 6, 3, 45, 1, 51, 52 } }[(int) Type];
 			for (int i = 0; i < modules.Length; i++)
@@ -509,17 +467,17 @@ namespace WelvaLia
 			int check = 0;
 			if (!CheckCharMode)
 				return AddChars(s + stop, CodaBarChars, CodaBarCodes, 7);
-			if (p == CheckPatterns.Md16)
+			if (p == Md16)
 				check = (16 - (s + stop).Sum(c => CodaBarChars.IndexOf(c)) % 16) % 16;
-			else if (!IsDigits(v) || p == CheckPatterns.Md11W && v.Length > 12 || p == CheckPatterns.DR7 && v.Length > 9)
+			else if (!IsDigits(v) || p == Md11W && v.Length > 12 || p == DR7 && v.Length > 9)
 				return errCheckPattern;
-			else if (p == CheckPatterns.DR7)
+			else if (p == DR7)
 				check = (int) (long.Parse("0" + v) % 7);
-			else if (p == CheckPatterns.Md11 || p == CheckPatterns.Md11W)
-				check = (11 - WeightSum(v, i => p == CheckPatterns.Md11 ? 2 + i % 6 : 2 + i, false) % 11) % 11;
+			else if (p == Md11 || p == Md11W)
+				check = (11 - WeightSum(v, i => p == Md11 ? 2 + i % 6 : 2 + i, false) % 11) % 11;
 			else
-				check = (10 - WeightSum(v, i => p == CheckPatterns.Md10W3 ? 3 - i % 2 * 2 : 2 - i % 2, p == CheckPatterns.Rz) % 10) % 10;
-			return check == 10 && p != CheckPatterns.Md16 ? errCheckDigit : AddChars(s + CodaBarChars[check] + stop, CodaBarChars, CodaBarCodes, 7);
+				check = (10 - WeightSum(v, i => p == Md10W3 ? 3 - i % 2 * 2 : 2 - i % 2, p == Rz) % 10) % 10;
+			return check == 10 && p != Md16 ? errCheckDigit : AddChars(s + CodaBarChars[check] + stop, CodaBarChars, CodaBarCodes, 7);
 		}
 
 		private ErrorNumbers EncodeCode128(string v)
@@ -532,7 +490,6 @@ namespace WelvaLia
 			string contents = v;
 			if (Type == EAN128)
 			{
-				// (AI)データの並びです。長さが決まっていないAIの後にはFNC1を置きます。
 				Match[] ais = Regex.Matches(v, @"\((\d{2,4})\)([^()]+)").Cast<Match>().ToArray();
 				if (ais.Length == 0 || string.Concat(ais.Select(m => m.Value)) != v)
 					return errValue;
@@ -585,7 +542,6 @@ namespace WelvaLia
 			BitMatrix bm;
 			try
 			{
-				// 高さが幅より大きいと、PDF417Writerはシンボルを回転させます。
 				bm = new PDF417Writer().encode(v, BarcodeFormat.PDF_417, 0, 0, hints);
 				if (Enumerable.Range(0, bm.Height).Any(y => !bm[0, y]))
 					bm = new PDF417Writer().encode(v, BarcodeFormat.PDF_417, 0, 1, hints);
@@ -603,7 +559,6 @@ namespace WelvaLia
 
 		private ErrorNumbers EncodeQR()
 		{
-			// エスケープを読み、データのバイトと、その前に置くECI番号(なければ-1)にします。
 			byte[] src = ValueB;
 			List<byte> data = new List<byte>();
 			List<int> ecis = new List<int>();
@@ -612,8 +567,8 @@ namespace WelvaLia
 			{
 				if (QREscCode != 0 && src[i] == QREscCode && (i + 1 >= src.Length || src[++i] != QREscCode))
 				{
-					string digits = i + 6 <= src.Length ? Encoding.ASCII.GetString(src, i, 6) : "";
-					if (digits.Length < 6 || !IsDigits(digits))
+					string digits = NativeValue.Substring(i, Math.Min(6, src.Length - i));
+					if (!Regex.IsMatch(digits, @"^\d{6}$"))
 						return errQREscSeq;
 					eci = int.Parse(digits);
 					if (eci > 811799)
@@ -627,39 +582,35 @@ namespace WelvaLia
 			}
 			if (data.Count == 0)
 				return errQRSourceIsEmpty;
-			int count = QRConnect == QRConnects.ManualConn ? QRSymbolNumber : 1, version = (int) QRType;
+			int count = QRConnect == ManualConn ? QRSymbolNumber : 1, version = (int) QRType;
 			if (count > data.Count)
 				return errQRConnect;
-			for (; QRConnect == QRConnects.AutoConn && QRParts(data, ecis, count, version > 0 ? version : 40) == null; count++)
+			for (; QRConnect == AutoConn && QRParts(data, ecis, count, version > 0 ? version : 40) == null; count++)
 				if (count == 16)
 					return errQRTooManySymbol;
 			for (version = Math.Max(version, 1); version < 40 && QRType == QRTypes.QRAuto && QRParts(data, ecis, count, version) == null; version++)
 				;
 			List<BitArray> parts = QRParts(data, ecis, count, version);
 			if (parts == null)
-				return QRConnect == QRConnects.NotConn && QRType == QRTypes.QRAuto ? errQRSourceIsLarge : errQRSymbolOver;
+				return QRConnect == NotConn && QRType == QRTypes.QRAuto ? errQRSourceIsLarge : errQRSymbolOver;
 			QRAutoType = (QRTypes) version;
 			foreach (BitArray bits in parts)
 				m_Matrices.Add(QRMatrix(bits, QRVersion.getVersionForNumber(version)));
 			return errNoError;
 		}
 
-		// データをcount個のシンボルに分けて、それぞれのビット列にします。versionに収まらなければnullです。
+		// 収まらなければnullです。
 		private List<BitArray> QRParts(List<byte> data, List<int> ecis, int count, int version)
 		{
 			QRVersion ver = QRVersion.getVersionForNumber(version);
+			int capacity = (ver.TotalCodewords - ver.getECBlocksForLevel(QRErrorLevel).TotalECCodewords) * 8;
 			List<BitArray> parts = new List<BitArray>();
 			for (int n = 0, start = 0, end; n < count; n++, start = end)
 			{
 				end = start + data.Count / count + (n < data.Count % count ? 1 : 0);
 				BitArray bits = new BitArray();
 				if (count > 1)
-				{
-					bits.appendBits(3, 4);
-					bits.appendBits(n, 4);
-					bits.appendBits(count - 1, 4);
-					bits.appendBits(data.Aggregate(0, (a, b) => a ^ b), 8);
-				}
+					bits.appendBits(3 << 16 | n << 12 | count - 1 << 8 | data.Aggregate(0, (a, b) => a ^ b), 20);
 				for (int i = start, j; i < end; i = j)
 				{
 					for (j = i + 1; j < end && ecis[j] < 0; j++)
@@ -675,8 +626,12 @@ namespace WelvaLia
 					for (int k = i; k < j; k++)
 						bits.appendBits(data[k], 8);
 				}
-				if (bits.Size > DataCodewords(ver) * 8)
+				if (bits.Size > capacity)
 					return null;
+				bits.appendBits(0, Math.Min(4, capacity - bits.Size));
+				bits.appendBits(0, (8 - bits.Size % 8) % 8);
+				for (int i = 0; bits.Size < capacity; i++)
+					bits.appendBits(i % 2 == 0 ? 0xEC : 0x11, 8);
 				parts.Add(bits);
 			}
 			return parts;
@@ -684,26 +639,15 @@ namespace WelvaLia
 
 		private ErrorCorrectionLevel QRErrorLevel
 		{
-			get { return new[] { ErrorCorrectionLevel.L, ErrorCorrectionLevel.M, ErrorCorrectionLevel.Q, ErrorCorrectionLevel.H }[(int) QRLevel]; }
+			get { return ErrorCorrectionLevel.forBits(new[] { 1, 0, 3, 2 }[(int) QRLevel]); }
 		}
 
-		private int DataCodewords(QRVersion ver)
-		{
-			return ver.TotalCodewords - ver.getECBlocksForLevel(QRErrorLevel).TotalECCodewords;
-		}
-
-		// 終端とパディングを加え、ブロックごとに誤り訂正コード語を付けてインタリーブし、マスクを掛けます。
 		private bool[,] QRMatrix(BitArray bits, QRVersion ver)
 		{
-			int capacity = DataCodewords(ver) * 8, offset = 0;
-			bits.appendBits(0, Math.Min(4, capacity - bits.Size));
-			bits.appendBits(0, (8 - bits.Size % 8) % 8);
-			for (int i = 0; bits.Size < capacity; i++)
-				bits.appendBits(i % 2 == 0 ? 0xEC : 0x11, 8);
-			byte[] bytes = new byte[capacity / 8];
+			byte[] bytes = new byte[bits.SizeInBytes];
 			bits.toBytes(0, bytes, 0, bytes.Length);
 			QRVersion.ECBlocks ecBlocks = ver.getECBlocksForLevel(QRErrorLevel);
-			int ec = ecBlocks.ECCodewordsPerBlock;
+			int ec = ecBlocks.ECCodewordsPerBlock, offset = 0;
 			List<int[]> blocks = new List<int[]>();
 			foreach (QRVersion.ECB ecb in ecBlocks.getECBlocks())
 				for (int n = 0; n < ecb.Count; n++, offset += ecb.DataCodewords)
@@ -713,7 +657,6 @@ namespace WelvaLia
 					new ReedSolomonEncoder(GenericGF.QR_CODE_FIELD_256).encode(block, ec);
 					blocks.Add(block);
 				}
-			// データコード語をブロックの順に並べ、次に誤り訂正コード語を並べます。
 			BitArray final = new BitArray();
 			for (int i = 0; i < blocks.Last().Length - ec; i++)
 				foreach (int[] block in blocks.Where(b => i < b.Length - ec))
@@ -738,6 +681,5 @@ namespace WelvaLia
 			return result;
 		}
 
-		#endregion
 	}
 }
