@@ -463,10 +463,10 @@ namespace WelvaLia
 			if (v.Any(c => CodaBarChars.IndexOf(c, 0, 16) < 0))
 				return errValue;
 			string s = char.ToUpper(StartChar) + v, stop = char.ToUpper(StopChar).ToString();
-			CheckPatterns p = CheckPattern;
-			int check = 0;
 			if (!CheckCharMode)
 				return AddChars(s + stop, CodaBarChars, CodaBarCodes, 7);
+			CheckPatterns p = CheckPattern;
+			int check;
 			if (p == Md16)
 				check = (16 - (s + stop).Sum(c => CodaBarChars.IndexOf(c)) % 16) % 16;
 			else if (!IsDigits(v) || p == Md11W && v.Length > 12 || p == DR7 && v.Length > 9)
@@ -680,6 +680,5 @@ namespace WelvaLia
 			}
 			return result;
 		}
-
 	}
 }
