@@ -54,7 +54,7 @@ namespace WelvaLia {
       case Units.Point:
 	return (fValue * 72f / fResolution);
       }
-      return (float) fValue;
+      return fValue;
     }
     private float ConvertFromMillimeter(Units nUnit, float fValue, float fResolution) {
       switch (nUnit) {
@@ -65,7 +65,7 @@ namespace WelvaLia {
       case Units.Point:
 	return (fValue * 72f / 25.4f);
       }
-      return (float) fValue;
+      return fValue;
     }
     private float ConvertFromInch(Units nUnit, float fValue, float fResolution) {
       switch (nUnit) {
@@ -76,44 +76,44 @@ namespace WelvaLia {
       case Units.Point:
 	return (fValue * 72f);
       }
-      return (float)fValue;
+      return fValue;
     }
     private float ConvertFromPoint(Units nUnit, float fValue, float fResolution) {
       switch (nUnit) {
       case Units.Pixel:
 	return (int)(fValue * fResolution / 72f + 0.51f);
       case Units.Millimeter:
-	return (float)(fValue * 25.4f / 72f);
+	return (fValue * 25.4f / 72f);
       case Units.Inch:
-	return (float)(fValue / 72f);
+	return (fValue / 72f);
       }
-      return (float)fValue;
+      return fValue;
     }
     private float ConvertFromDisplay(Units nUnit, float fValue, float fResolution) {
       switch (nUnit) {
       case Units.Pixel:
 	return (int)(fValue * fResolution / 75f + 0.51f);
       case Units.Millimeter:
-	return (float)(fValue * 25.4f / 75f);
+	return (fValue * 25.4f / 75f);
       case Units.Inch:
-	return (float)(fValue / 75f);
+	return (fValue / 75f);
       case Units.Point:
-	return (float)(fValue * 72f / 75f);
+	return (fValue * 72f / 75f);
       }
-      return (float)fValue;
+      return fValue;
     }
     private float ConvertFromDocument(Units nUnit, float fValue, float fResolution) {
       switch (nUnit) {
       case Units.Pixel:
 	return (int)(fValue * fResolution / 300f + 0.51f);
       case Units.Millimeter:
-	return (float)(fValue * 25.4f / 300f);
+	return (fValue * 25.4f / 300f);
       case Units.Inch:
-	return (float)(fValue / 300f);
+	return (fValue / 300f);
       case Units.Point:
-	return (float)(fValue * 72f / 300f);
+	return (fValue * 72f / 300f);
       }
-      return (float)(fValue);
+      return fValue;
     }
   }
 }
