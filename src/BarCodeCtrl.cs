@@ -698,10 +698,7 @@ namespace WelvaLia
 		{
 			ErrorNumbers e = m_BarCodeClass.ErrorNumber;
 			if (e != ErrorNumbers.errNoError)
-			{
-				BarCodeEventArgs arg = new BarCodeEventArgs(e);
-				OnError(arg);
-			}
+				OnError(new BarCodeEventArgs(e));
 		}
 	}
 }
